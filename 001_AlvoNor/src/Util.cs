@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Media;
+
+namespace AlvoNor
+{
+    class Util
+    {
+        public static double dpiXRatio = 0;
+        public static double dpiYRatio = 0;
+
+        /// <summary>
+        /// Runs once: after the first window sets the ratios, later calls and DPI changes are
+        /// ignored. M11 and M22 are device pixels per unit, for example 1.5 at 144 DPI.
+        /// </summary>
+        public static void GetDpiSetting(Window target)
+        {
+
+            if ((dpiXRatio > 0) ||(dpiYRatio > 0))
+            {
+                return;
+            }
+
+            var dpi1 = PresentationSource.FromVisual(target).CompositionTarget.TransformToDevice;
+            dpiXRatio = dpi1.M11;
+            dpiYRatio = dpi1.M22;
+
+        }
+    }
+}
