@@ -7,7 +7,7 @@ namespace AlvoNor
     /// <summary>
     /// File-based trace switch. WriteLine does nothing until DebugOn has succeeded.
     /// </summary>
-    class MyTracer
+    public class MyTracer
     {
         static MyTraceListener myListener = null;
         static bool bOn = false;

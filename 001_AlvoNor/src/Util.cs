@@ -1,9 +1,11 @@
+using System;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace AlvoNor
 {
-    class Util
+    public class Util
     {
         public static double dpiXRatio = 0;
         public static double dpiYRatio = 0;
@@ -24,6 +26,24 @@ namespace AlvoNor
             dpiXRatio = dpi1.M11;
             dpiYRatio = dpi1.M22;
 
+        }
+
+        /// <summary>
+        /// Waits the given milliseconds inside a nested dispatcher loop, so layout, rendering and
+        /// other pending work go on during the pause. Call it on the UI thread.
+        /// </summary>
+        public static void KSleep(int milliseconds)
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = TimeSpan.FromMilliseconds(milliseconds);
+            timer.Tick += (sender, e) =>
+            {
+                timer.Stop();
+                frame.Continue = false;
+            };
+            timer.Start();
+            Dispatcher.PushFrame(frame);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Windows;
+using AlvoNor;
 
 namespace PPT2TVerification {
     /// <summary>

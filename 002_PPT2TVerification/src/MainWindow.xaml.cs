@@ -11,6 +11,8 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using AlvoNor;
+using PPFramework;
 
 namespace PPT2TVerification
 {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace PPT2TVerification
+namespace AlvoNor
 {
     class MyTraceListener : TextWriterTraceListener
     {
