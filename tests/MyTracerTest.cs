@@ -7,7 +7,7 @@ namespace AlvoNor.Tests
 {
     public class MyTracerTest
     {
-        private static string LogPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Sollano\AlvoNor\_debuginfo" + @"\AlvoNor.log";
+        private static string LogPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Sollano\AlvoNor\_debuginfo\AlvoNor.log";
 
         [Fact]
         public void WritesTimedLinesOnlyWhileOn()
