@@ -233,6 +233,9 @@ namespace AlvoNor
                 System.IO.Directory.CreateDirectory(DebugImageFolder);
             }
 
+            // Characters that a file name may not hold, path separators among them, become '_',
+            // so the file stays in DebugImageFolder.
+            word = string.Join("_", word.Split(System.IO.Path.GetInvalidFileNameChars()));
             Path = DebugImageFolder + @"\" + word +
                     "_X_" + rX.ToString() + "_Y_" + rY.ToString() + "_" + System.DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".bmp";
 

@@ -319,16 +319,23 @@ namespace AlvoNor
             // Disabled first so the capture runs only once.
             delayCaptureTimer.IsEnabled = false;
             // Border sizes are WPF units and are scaled by the Util ratios before use as pixel
-            // sizes. A click without a drag leaves CenterBorder at 0 by 0, and a Bitmap with a
-            // zero dimension throws ArgumentException.
+            // sizes. A click without a drag leaves CenterBorder at 0 by 0; a Bitmap with a zero
+            // dimension would throw, so such a selection cancels the dialog as Cancel does.
+            if ((int)(CenterBorder.Width * Util.dpiXRatio) <= 0 || (int)(CenterBorder.Height * Util.dpiYRatio) <= 0)
+            {
+                this.DialogResult = false;
+                return;
+            }
             Bitmap bmp = new Bitmap((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio));
             System.Drawing.Graphics memoryGrahics = System.Drawing.Graphics.FromImage(bmp);
             // The window sits at 0,0 and LeftBorder and TopBorder fill the space left of and above
             // the selection, so their sizes give the selection's top-left corner on screen.
             memoryGrahics.CopyFromScreen(new System.Drawing.Point((int)(LeftBorder.Width * Util.dpiXRatio), (int)(TopBorder.Height * Util.dpiYRatio)), new System.Drawing.Point(0, 0),
                 new System.Drawing.Size((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio)));
+            memoryGrahics.Dispose();
             this._CaptureScreenImagePath = FindAvailableFilePath(TargetFolder);
             bmp.Save(_CaptureScreenImagePath, System.Drawing.Imaging.ImageFormat.Png);
+            bmp.Dispose();
             // Recognition errors are swallowed; the dialog still closes with true once the PNG is
             // saved.
             if (bPenCamera)

@@ -187,9 +187,9 @@ namespace PPT2TVerification
                 {
                     string DevName = "";
                     bool IsPenConnected = HWPen.IsPenCameraDeviceConnected(ref DevName);
-                    // A plugged-in camera whose device name differs from this one is ignored: the
-                    // status and live view stay as they were.
-                    if (IsPenConnected && !DevName.Equals("SOLLANO_PENCAM01"))
+                    // A plug-in with no pen camera found, or with a camera whose device name
+                    // differs from this one, is ignored: the status and live view stay as they were.
+                    if (!IsPenConnected || !DevName.Equals("SOLLANO_PENCAM01"))
                     {
                         return IntPtr.Zero;
                     }
@@ -226,7 +226,7 @@ namespace PPT2TVerification
         {        
             string BMPImgPath = SaveImageToBMP(ImgPath);
 
-            String RecogResult = "";
+            String RecogResult = "-----";
             Rect RecogRect = new Rect(0, 0, 0, 0);
 
             if (BMPImgPath != null)
@@ -286,10 +286,9 @@ namespace PPT2TVerification
                 RecognizeSuccessRate2.Text = ((double)RecognizeSuccessCount / (double)TotalRecognizeCount).ToString("P2");
                 RecognizeResult.Text = RecogResult;
 
-                // The file name includes the raw OCR text, so characters that are not allowed in a
-                // path make the save fail. The empty catch in SaveImageForDebug absorbs that
-                // failure.
-                string ResultImgName = "X_" + ImgX + "_Y_" + ImgY + "_" + RecogResult + "_" + str_time + ".bmp";
+                // The file name includes the OCR text, with each character that a file name may
+                // not hold replaced by '_'.
+                string ResultImgName = "X_" + ImgX + "_Y_" + ImgY + "_" + string.Join("_", RecogResult.Split(System.IO.Path.GetInvalidFileNameChars())) + "_" + str_time + ".bmp";
                 SaveImageForDebug(ImgPath,ResultImgName);
             }
 
@@ -316,10 +315,10 @@ namespace PPT2TVerification
             int Width = (int)image.Width;
             int Height = (int)image.Height;
 
-            // The crop size is scaled by the DPI ratios so the rectangle matches the bitmap's
-            // pixel size. Any other ratio changes what the crop covers.
-            Width = (int)(Width   *Util.dpiXRatio);
-            Height = (int)(Height *Util.dpiYRatio);
+            // Width and Height are in 1/96-inch units at the image's own DPI, so they are scaled
+            // by that DPI to give the bitmap's pixel size; the crop then covers the whole image.
+            Width = (int)(Width   *image.DpiX / 96);
+            Height = (int)(Height *image.DpiY / 96);
 
             CroppedBitmap cropImg = new CroppedBitmap(image, new Int32Rect(X, Y, Width, Height));
             CapImg.Source = cropImg.Clone();
@@ -405,7 +404,7 @@ namespace PPT2TVerification
 
         /// <summary>
         /// Always writes to the same temporary file, overwriting the previous capture. It returns
-        /// the path even if the save threw, and returns null only for a null input.
+        /// null for a null input or when reading or saving the image fails.
         /// </summary>
         public string SaveImageToBMP(string oriImgPath)
         {
@@ -417,14 +416,17 @@ namespace PPT2TVerification
             try
             {
                 //讀取原始圖片
-                Bitmap oriBitmap = new Bitmap(oriImgPath);
-                //編碼後的新檔案路徑，需要指定為BMP檔
-                bmpImgPath = PPPathManager.UserDataFolder + "\\PPTmpImg.bmp";
-                //儲存為bmp圖檔
-                oriBitmap.Save(bmpImgPath, System.Drawing.Imaging.ImageFormat.Bmp);
+                using (Bitmap oriBitmap = new Bitmap(oriImgPath))
+                {
+                    //編碼後的新檔案路徑，需要指定為BMP檔
+                    bmpImgPath = PPPathManager.UserDataFolder + "\\PPTmpImg.bmp";
+                    //儲存為bmp圖檔
+                    oriBitmap.Save(bmpImgPath, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
             }
             catch (Exception ex)
             {
+                bmpImgPath = null;
             }
             return bmpImgPath;
         }
@@ -443,11 +445,13 @@ namespace PPT2TVerification
             try
             {
                 //讀取原始圖片
-                Bitmap oriBitmap = new Bitmap(oriImgPath);
-                //編碼後的新檔案路徑，需要指定為BMP檔
-                bmpImgPath = PPPathManager.DeubgImageDataFolder + "\\" + DebugImageName;
-                //儲存為bmp圖檔
-                oriBitmap.Save(bmpImgPath, System.Drawing.Imaging.ImageFormat.Bmp);
+                using (Bitmap oriBitmap = new Bitmap(oriImgPath))
+                {
+                    //編碼後的新檔案路徑，需要指定為BMP檔
+                    bmpImgPath = PPPathManager.DeubgImageDataFolder + "\\" + DebugImageName;
+                    //儲存為bmp圖檔
+                    oriBitmap.Save(bmpImgPath, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
             }
             catch (Exception ex)
             {
