@@ -327,12 +327,12 @@ namespace AlvoNor
                 return;
             }
             Bitmap bmp = new Bitmap((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio));
-            System.Drawing.Graphics memoryGrahics = System.Drawing.Graphics.FromImage(bmp);
+            System.Drawing.Graphics memoryGraphics = System.Drawing.Graphics.FromImage(bmp);
             // The window sits at 0,0 and LeftBorder and TopBorder fill the space left of and above
             // the selection, so their sizes give the selection's top-left corner on screen.
-            memoryGrahics.CopyFromScreen(new System.Drawing.Point((int)(LeftBorder.Width * Util.dpiXRatio), (int)(TopBorder.Height * Util.dpiYRatio)), new System.Drawing.Point(0, 0),
+            memoryGraphics.CopyFromScreen(new System.Drawing.Point((int)(LeftBorder.Width * Util.dpiXRatio), (int)(TopBorder.Height * Util.dpiYRatio)), new System.Drawing.Point(0, 0),
                 new System.Drawing.Size((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio)));
-            memoryGrahics.Dispose();
+            memoryGraphics.Dispose();
             this._CaptureScreenImagePath = FindAvailableFilePath(TargetFolder);
             bmp.Save(_CaptureScreenImagePath, System.Drawing.Imaging.ImageFormat.Png);
             bmp.Dispose();

@@ -45,7 +45,7 @@ namespace PPT2TVerification
 
         int RecognizeSuccessCount = 0;
 
-        string LastSavePath = PPPathManager.DeubgImageDataFolder;
+        string LastSavePath = PPPathManager.DebugImageDataFolder;
 
         /// <summary>
         /// This value is stored in the unit chosen in ThresholdUnit: pixels of the 1280 x 720
@@ -113,13 +113,13 @@ namespace PPT2TVerification
             this.hwndSource.AddHook(this.WndProc);
 
             LiveViewWindow = new PPAttachWindow(_LiveViewPlacementTarget);
-            var intptr = new WindowInteropHelper(LiveViewWindow);
+            var liveViewHelper = new WindowInteropHelper(LiveViewWindow);
 
             HWPen = new PPHardware();
 
             // Init receives both the main handle, which gets the hardware messages, and the
             // live-view window handle, which shows the stream.
-            bool Status = HWPen.Init(helper.Handle, intptr.Handle);
+            bool Status = HWPen.Init(helper.Handle, liveViewHelper.Handle);
             if (HWPen != null && Status == true)
             {
                 // The status change and stream start are queued on the dispatcher, so they run
@@ -292,9 +292,9 @@ namespace PPT2TVerification
                 SaveImageForDebug(ImgPath,ResultImgName);
             }
 
-            DisplayToImgToView(ImgPath, RecogResult, RecogRect);
+            DisplayImgToView(ImgPath, RecogResult, RecogRect);
         }
-        private void DisplayToImgToView(string ImgPath, string RecogString,Rect RecogRect)
+        private void DisplayImgToView(string ImgPath, string RecogString,Rect RecogRect)
         {
             String file = ImgPath;
             BitmapImage image = new BitmapImage();
@@ -448,7 +448,7 @@ namespace PPT2TVerification
                 using (Bitmap oriBitmap = new Bitmap(oriImgPath))
                 {
                     //編碼後的新檔案路徑，需要指定為BMP檔
-                    bmpImgPath = PPPathManager.DeubgImageDataFolder + "\\" + DebugImageName;
+                    bmpImgPath = PPPathManager.DebugImageDataFolder + "\\" + DebugImageName;
                     //儲存為bmp圖檔
                     oriBitmap.Save(bmpImgPath, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
@@ -549,74 +549,74 @@ namespace PPT2TVerification
                     {
                         //第一行X值
                         string Parse1 = StrSingleValue[1];
-                        string fingStr = "";
-                        int fingIndex = 0;
-                        fingStr = "X : ";
-                        fingIndex = Parse1.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        string findStr = "";
+                        int findIndex = 0;
+                        findStr = "X : ";
+                        findIndex = Parse1.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue1 = Parse1.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue1 = Parse1.Substring(findIndex);
                             sw.Write(ParseValue1);
                         }
                         sw.Write(",");
 
                         //第二行Y值
                         string Parse2 = StrSingleValue[2];
-                        fingStr = "Y : ";
-                        fingIndex = Parse2.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        findStr = "Y : ";
+                        findIndex = Parse2.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue2 = Parse2.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue2 = Parse2.Substring(findIndex);
                             sw.Write(ParseValue2);
                         }
                         sw.Write(",");
 
                         //第三行X偏移
                         string Parse3 = StrSingleValue[3];
-                        fingStr = "OFS(X) : ";
-                        fingIndex = Parse3.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        findStr = "OFS(X) : ";
+                        findIndex = Parse3.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue3 = Parse3.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue3 = Parse3.Substring(findIndex);
                             sw.Write(ParseValue3);
                         }
                         sw.Write(",");
 
                         //第四行Y偏移
                         string Parse4 = StrSingleValue[4];
-                        fingStr = "OFS(Y) : ";
-                        fingIndex = Parse4.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        findStr = "OFS(Y) : ";
+                        findIndex = Parse4.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue4 = Parse4.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue4 = Parse4.Substring(findIndex);
                             sw.Write(ParseValue4);
                         }
                         sw.Write(",");
 
                         //第五行X百分比
                         string Parse5 = StrSingleValue[5];
-                        fingStr = "OFS(X/%) : ";
-                        fingIndex = Parse5.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        findStr = "OFS(X/%) : ";
+                        findIndex = Parse5.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue5 = Parse5.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue5 = Parse5.Substring(findIndex);
                             sw.Write(ParseValue5);
                         }
                         sw.Write(",");
 
                         //第六行Y百分比
                         string Parse6 = StrSingleValue[6];
-                        fingStr = "OFS(Y/%) : ";
-                        fingIndex = Parse6.IndexOf(fingStr);
-                        if (fingIndex != -1)
+                        findStr = "OFS(Y/%) : ";
+                        findIndex = Parse6.IndexOf(findStr);
+                        if (findIndex != -1)
                         {
-                            fingIndex += fingStr.Length;
-                            string ParseValue6 = Parse6.Substring(fingIndex);
+                            findIndex += findStr.Length;
+                            string ParseValue6 = Parse6.Substring(findIndex);
                             sw.Write(ParseValue6);
                         }
                         sw.WriteLine();
@@ -703,14 +703,14 @@ namespace PPT2TVerification
                 {
                     //第一行X值
                     string Parse1 = StrSingleValue[1];
-                    string fingStr = "";
-                    int fingIndex = 0;
-                    fingStr = "X : ";
-                    fingIndex = Parse1.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    string findStr = "";
+                    int findIndex = 0;
+                    findStr = "X : ";
+                    findIndex = Parse1.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        string ParseValue1 = Parse1.Substring(fingIndex);
+                        findIndex += findStr.Length;
+                        string ParseValue1 = Parse1.Substring(findIndex);
                         // int.Parse accepts the leading space left by Substring, so " 620" parses
                         // as 620.
                         TotalX += int.Parse(ParseValue1);
@@ -718,23 +718,23 @@ namespace PPT2TVerification
 
                     //第二行Y值
                     string Parse2 = StrSingleValue[2];
-                    fingStr = "Y : ";
-                    fingIndex = Parse2.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    findStr = "Y : ";
+                    findIndex = Parse2.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        string ParseValue2 = Parse2.Substring(fingIndex);
+                        findIndex += findStr.Length;
+                        string ParseValue2 = Parse2.Substring(findIndex);
                         TotalY += int.Parse(ParseValue2);
                     }
 
                     //第三行X偏移
                     string Parse3 = StrSingleValue[3];
-                    fingStr = "OFS(X) : ";
-                    fingIndex = Parse3.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    findStr = "OFS(X) : ";
+                    findIndex = Parse3.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        int ParseValue3 = int.Parse(Parse3.Substring(fingIndex));
+                        findIndex += findStr.Length;
+                        int ParseValue3 = int.Parse(Parse3.Substring(findIndex));
                         if (ParseValue3 < 0)
                         {
                             ParseValue3 = -ParseValue3;
@@ -744,12 +744,12 @@ namespace PPT2TVerification
 
                     //第四行Y偏移
                     string Parse4 = StrSingleValue[4];
-                    fingStr = "OFS(Y) : ";
-                    fingIndex = Parse4.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    findStr = "OFS(Y) : ";
+                    findIndex = Parse4.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        int ParseValue4 = int.Parse(Parse4.Substring(fingIndex));
+                        findIndex += findStr.Length;
+                        int ParseValue4 = int.Parse(Parse4.Substring(findIndex));
                         if (ParseValue4 < 0)
                         {
                             ParseValue4 = -ParseValue4;
@@ -759,12 +759,12 @@ namespace PPT2TVerification
 
                     //第五行X百分比
                     string Parse5 = StrSingleValue[5];
-                    fingStr = "OFS(X/%) : ";
-                    fingIndex = Parse5.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    findStr = "OFS(X/%) : ";
+                    findIndex = Parse5.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        float ParseValue5 = float.Parse(Parse5.Substring(fingIndex));
+                        findIndex += findStr.Length;
+                        float ParseValue5 = float.Parse(Parse5.Substring(findIndex));
                         if (ParseValue5 < 0)
                         {
                             ParseValue5 = -ParseValue5;
@@ -774,12 +774,12 @@ namespace PPT2TVerification
 
                     //第六行Y百分比
                     string Parse6 = StrSingleValue[6];
-                    fingStr = "OFS(Y/%) : ";
-                    fingIndex = Parse6.IndexOf(fingStr);
-                    if (fingIndex != -1)
+                    findStr = "OFS(Y/%) : ";
+                    findIndex = Parse6.IndexOf(findStr);
+                    if (findIndex != -1)
                     {
-                        fingIndex += fingStr.Length;
-                        float ParseValue6 = float.Parse(Parse6.Substring(fingIndex));
+                        findIndex += findStr.Length;
+                        float ParseValue6 = float.Parse(Parse6.Substring(findIndex));
                         if (ParseValue6 < 0)
                         {
                             ParseValue6 = -ParseValue6;

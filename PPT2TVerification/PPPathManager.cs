@@ -16,7 +16,7 @@ namespace PPT2TVerification
             get { return CreateFolder(RootFolder); }
         }
 
-        public static string DeubgImageDataFolder
+        public static string DebugImageDataFolder
         {
             get { return CreateFolder(RootFolder + @"\DebugImage"); }
         }
