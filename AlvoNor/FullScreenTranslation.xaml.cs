@@ -173,11 +173,11 @@ namespace AlvoNor
 
                 // Recognition runs off the UI thread. The worker is created on the UI thread, so
                 // the completion handler and DelHandler run there.
-                BackgroundWorker G_scanLwBkCtr = new BackgroundWorker();
-                G_scanLwBkCtr.DoWork += new DoWorkEventHandler(G_bw_DoWork);
-                G_scanLwBkCtr.RunWorkerCompleted += new RunWorkerCompletedEventHandler(G_bw_RunWorkerCompleted);
+                BackgroundWorker recogWorker = new BackgroundWorker();
+                recogWorker.DoWork += new DoWorkEventHandler(RecogWorker_DoWork);
+                recogWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RecogWorker_RunWorkerCompleted);
                 //Start scan image from PrintScreen
-                G_scanLwBkCtr.RunWorkerAsync();
+                recogWorker.RunWorkerAsync();
                 // Cleared here, so a release with no press on this window does nothing.
                 bIsMouseDown = false;
             }
@@ -187,7 +187,7 @@ namespace AlvoNor
         /// Result is null when the engine finds nothing or throws. The debug image is a new screen
         /// grab taken at save time, not the file the engine read.
         /// </summary>
-        private void G_bw_DoWork(object sender, DoWorkEventArgs e)
+        private void RecogWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             List<OcrResultStruct> myRecogResult = null;
             try
@@ -211,7 +211,7 @@ namespace AlvoNor
         /// <summary>
         /// The handler receives null when recognition produced nothing.
         /// </summary>
-        private void G_bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void RecogWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             List<OcrResultStruct> resultList = null;
             resultList = (List<OcrResultStruct>)e.Result;

@@ -191,7 +191,7 @@ namespace AlvoNor
                     Int16[] ResultCharBuff = new Int16[255 * 6];
                     Marshal.Copy(RecogResult, ResultCharBuff, 0, 255 * 6);
 
-                    List<OcrResultStruct> numLst = new List<OcrResultStruct>();
+                    List<OcrResultStruct> resultList = new List<OcrResultStruct>();
                     for (Int32 i = 0; i < 255 * 6; )
                     {
                         Int32 strIdx = 0;
@@ -200,26 +200,26 @@ namespace AlvoNor
                         UInt16 stR_endX = (UInt16)ResultCharBuff[i + 2];
                         UInt16 stR_endY = (UInt16)ResultCharBuff[i + 3];
                         strIdx += 4;
-                        string useWord = "";
+                        string word = "";
                         UInt16 unicode;
 
                         while ((unicode = (UInt16)ResultCharBuff[i + strIdx]) != 0x0000)
                         {
                             // Low byte first, matching Encoding.Unicode (UTF-16LE).
                             byte[] unicodeBytes = new byte[] { (byte)(unicode >> 0), (byte)(unicode >> 8) };
-                            useWord += Encoding.Unicode.GetString(unicodeBytes);
+                            word += Encoding.Unicode.GetString(unicodeBytes);
                             strIdx++;
                         }
 
                         strIdx++;
 
-                        var useW = new OcrResultStruct();
-                        useW.resultString = useWord;
+                        var result = new OcrResultStruct();
+                        result.resultString = word;
                         // Rect built from two corners orders them itself, so reversed coordinates
                         // still give a non-negative size.
-                        useW.resultRect = new Rect(new System.Windows.Point((Double)stR_orgX, (Double)stR_orgY), new System.Windows.Point((Double)stR_endX, (Double)stR_endY));
+                        result.resultRect = new Rect(new System.Windows.Point((Double)stR_orgX, (Double)stR_orgY), new System.Windows.Point((Double)stR_endX, (Double)stR_endY));
 
-                        numLst.Add(useW);
+                        resultList.Add(result);
 
                         i += strIdx;
 
@@ -237,7 +237,7 @@ namespace AlvoNor
                     // free it below.
                     Marshal.FreeHGlobal(RecogResult);//free the memory
 
-                    return numLst;
+                    return resultList;
                 }
             }
             catch (Exception)

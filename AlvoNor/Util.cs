@@ -22,9 +22,9 @@ namespace AlvoNor
                 return;
             }
 
-            var dpi1 = PresentationSource.FromVisual(target).CompositionTarget.TransformToDevice;
-            dpiXRatio = dpi1.M11;
-            dpiYRatio = dpi1.M22;
+            var toDevice = PresentationSource.FromVisual(target).CompositionTarget.TransformToDevice;
+            dpiXRatio = toDevice.M11;
+            dpiYRatio = toDevice.M22;
 
         }
 
