@@ -213,8 +213,7 @@ namespace AlvoNor
         /// </summary>
         private void RecogWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            List<OcrResultStruct> resultList = null;
-            resultList = (List<OcrResultStruct>)e.Result;
+            List<OcrResultStruct> resultList = (List<OcrResultStruct>)e.Result;
 
             DelHandler(resultList);
         }

@@ -51,8 +51,7 @@ namespace AlvoNor
             Ocr.RecogFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SollaNo\AlvoNor\ScreenShot.bmp";
             Ocr.CurrentRecogMode = RecogMode;
 
-            FullScreenTranslation FST = new FullScreenTranslation(Own, InputFunc);
-            this.FSTwindow = FST;
+            this.FSTwindow = new FullScreenTranslation(Own, InputFunc);
 
             // Focus goes back to the owner once the overlay is showing.
             Own.Activate();
@@ -206,7 +205,7 @@ namespace AlvoNor
                         while ((unicode = (UInt16)ResultCharBuff[i + strIdx]) != 0x0000)
                         {
                             // Low byte first, matching Encoding.Unicode (UTF-16LE).
-                            byte[] unicodeBytes = new byte[] { (byte)(unicode >> 0), (byte)(unicode >> 8) };
+                            byte[] unicodeBytes = new byte[] { (byte)unicode, (byte)(unicode >> 8) };
                             word += Encoding.Unicode.GetString(unicodeBytes);
                             strIdx++;
                         }
@@ -217,7 +216,7 @@ namespace AlvoNor
                         result.resultString = word;
                         // Rect built from two corners orders them itself, so reversed coordinates
                         // still give a non-negative size.
-                        result.resultRect = new Rect(new System.Windows.Point((Double)stR_orgX, (Double)stR_orgY), new System.Windows.Point((Double)stR_endX, (Double)stR_endY));
+                        result.resultRect = new Rect(new System.Windows.Point(stR_orgX, stR_orgY), new System.Windows.Point(stR_endX, stR_endY));
 
                         resultList.Add(result);
 

@@ -97,18 +97,16 @@ namespace AlvoNor
         {
             // Only valid after OK has saved a file; before that the path is null and the Uri
             // constructor throws.
-            return new System.Windows.Media.Imaging.BitmapImage(new Uri(CaptureScreenImagePath)); ;
+            return new System.Windows.Media.Imaging.BitmapImage(new Uri(CaptureScreenImagePath));
         }
         private string FindAvailableFilePath(string folder)
         {
-            int i = 0;
             string szPath = null;
             do
             {
                 // The name has one-second resolution; while it is taken, the loop keeps building
                 // names until the clock gives a free one.
                 szPath = folder + @"\ScreenShot_" + DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".png";
-                i++;
             } while (System.IO.File.Exists(szPath));
             return szPath;
         }

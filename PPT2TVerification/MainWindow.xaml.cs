@@ -232,7 +232,7 @@ namespace PPT2TVerification
             if (BMPImgPath != null)
             {
                 AlvoNor.Ocr ocr = new AlvoNor.Ocr();
-                List<AlvoNor.OcrResultStruct> RecognizeArray = new List<AlvoNor.OcrResultStruct>();
+                List<AlvoNor.OcrResultStruct> RecognizeArray;
 
                 // The recognize mode is the pen-camera flag OR'd with the style and language flags
                 // from GetPPRecognizeMode.
@@ -283,7 +283,7 @@ namespace PPT2TVerification
 
                 RecognizeCount.Text = TotalRecognizeCount.ToString();
                 RecognizeSuccessRate1.Text = RecognizeSuccessCount + "/" + TotalRecognizeCount;
-                RecognizeSuccessRate2.Text = ((double)RecognizeSuccessCount / (double)TotalRecognizeCount).ToString("P2");
+                RecognizeSuccessRate2.Text = ((double)RecognizeSuccessCount / TotalRecognizeCount).ToString("P2");
                 RecognizeResult.Text = RecogResult;
 
                 // The file name includes the OCR text, with each character that a file name may
@@ -296,10 +296,9 @@ namespace PPT2TVerification
         }
         private void DisplayImgToView(string ImgPath, string RecogString,Rect RecogRect)
         {
-            String file = ImgPath;
             BitmapImage image = new BitmapImage();
 
-            FileStream m_fs = File.OpenRead(file);
+            FileStream m_fs = File.OpenRead(ImgPath);
             image.BeginInit();
             // OnLoad decodes the whole image during EndInit, so the stream can be closed right
             // after without losing the image.
@@ -336,10 +335,10 @@ namespace PPT2TVerification
             }
 
             //顯示結果
-            double X_Place_Zoom = (double)(RecogRect.Left / 1280) * CapImgGrid.ActualWidth;
-            double Y_Place_Zoom = (double)(RecogRect.Top / 720) * CapImgGrid.ActualHeight;
-            double Width_Zoom = (double)((RecogRect.Right - RecogRect.Left) / 1280) * CapImgGrid.ActualWidth;
-            double Height_Zoom = (double)((RecogRect.Bottom - RecogRect.Top) / 720) * CapImgGrid.ActualHeight;
+            double X_Place_Zoom = RecogRect.Left / 1280 * CapImgGrid.ActualWidth;
+            double Y_Place_Zoom = RecogRect.Top / 720 * CapImgGrid.ActualHeight;
+            double Width_Zoom = (RecogRect.Right - RecogRect.Left) / 1280 * CapImgGrid.ActualWidth;
+            double Height_Zoom = (RecogRect.Bottom - RecogRect.Top) / 720 * CapImgGrid.ActualHeight;
 
             DisplayRecogRect.Margin = new Thickness(X_Place_Zoom, Y_Place_Zoom, 0, 0);
             DisplayRecogRect.Width = Width_Zoom;
@@ -355,17 +354,17 @@ namespace PPT2TVerification
                 // Offsets are measured from the target point (640, 555) in the 1280 x 720 capture.
                 // In the 640 x 360 view this maps to (320, 277.5), where BaseLine and HorBaseLine
                 // are drawn.
-                int X_OFS = (int)(RecogCenter.X-(640));
-                int Y_OFS = (int)(RecogCenter.Y-(555));
+                int X_OFS = RecogCenter.X - 640;
+                int Y_OFS = RecogCenter.Y - 555;
                 
                 // The offset is a percentage of the frame size and is stored as a magnitude only.
                 // For example, X_OFS -20 gives 20 / 1280 * 100 = 1.56.
-                double X_OFS_RATE = (double)((double)(X_OFS) / (double)(1280)) * 100;
+                double X_OFS_RATE = (double)X_OFS / 1280 * 100;
                 if (X_OFS_RATE < 0)
                 {
                     X_OFS_RATE = -X_OFS_RATE;
                 }
-                double Y_OFS_RATE = (double)((double)(Y_OFS) / (double)(720)) * 100;
+                double Y_OFS_RATE = (double)Y_OFS / 720 * 100;
                 if (Y_OFS_RATE < 0)
                 {
                     Y_OFS_RATE = -Y_OFS_RATE;
@@ -791,12 +790,12 @@ namespace PPT2TVerification
             }
 
             // Counter is at least 1 here, because of the empty-list return above.
-            double AVGX = (double)((double)TotalX / (double)Counter);
-            double AVGY = (double)((double)TotalY / (double)Counter);
-            double AVGX_OFS = (double)((double)TotalX_OFS / (double)Counter);
-            double AVGY_OFS = (double)((double)TotalY_OFS / (double)Counter);
-            double AVGX_OFS_RATE = (double)((double)TotalX_OFS_RATE / (double)Counter);
-            double AVGY_OFS_RATE = (double)((double)TotalY_OFS_RATE / (double)Counter);
+            double AVGX = (double)TotalX / Counter;
+            double AVGY = (double)TotalY / Counter;
+            double AVGX_OFS = (double)TotalX_OFS / Counter;
+            double AVGY_OFS = (double)TotalY_OFS / Counter;
+            double AVGX_OFS_RATE = (double)TotalX_OFS_RATE / Counter;
+            double AVGY_OFS_RATE = (double)TotalY_OFS_RATE / Counter;
             AnalyText.Text = "統計數量 :" + Counter + "\n" +
                              "平均X位置 : " + AVGX.ToString("0.00") + ",平均Y位置 : " + AVGY.ToString("0.00") + "\n" +
                              "平均X偏移量 : " + AVGX_OFS.ToString("0.00") + ",平均Y偏移量 : " + AVGY_OFS.ToString("0.00") + "\n" +
@@ -808,8 +807,8 @@ namespace PPT2TVerification
             // in X and 0.69 % in Y.
             if (ThresholdUnit.SelectedIndex == 0)
             {
-                LimitX = (double)((double)SuccessThresholdValue / (double)(1280)) * 100;//幾%
-                LimitY = (double)((double)SuccessThresholdValue / (double)(720)) * 100;//幾%
+                LimitX = SuccessThresholdValue / 1280 * 100;//幾%
+                LimitY = SuccessThresholdValue / 720 * 100;//幾%
             }
             else
             {
@@ -885,10 +884,9 @@ namespace PPT2TVerification
             BmpBitmapEncoder bitmapEncoder = new BmpBitmapEncoder();
             bitmapEncoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
 
-            string myFilePath = ImgPath;
             // OpenOrCreate does not truncate the file, so an existing longer file would keep its
             // trailing bytes.
-            FileStream m_fs = File.Open(myFilePath, FileMode.OpenOrCreate);
+            FileStream m_fs = File.Open(ImgPath, FileMode.OpenOrCreate);
             bitmapEncoder.Save(m_fs);
             m_fs.Close();
             m_fs.Dispose();
