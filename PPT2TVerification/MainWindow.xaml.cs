@@ -396,7 +396,7 @@ namespace PPT2TVerification
         {
             int Style_Flag = 0x00000000;
 
-            int Lang_Flag = 0x00000005;
+            int Lang_Flag = (int)RecognizeLang.ENGLISH_MODE;
 
             return (uint)(Style_Flag | Lang_Flag | InputMode);
         }
