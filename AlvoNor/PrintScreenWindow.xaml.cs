@@ -319,17 +319,19 @@ namespace AlvoNor
             // Border sizes are WPF units and are scaled by the Util ratios before use as pixel
             // sizes. A click without a drag leaves CenterBorder at 0 by 0; a Bitmap with a zero
             // dimension would throw, so such a selection cancels the dialog as Cancel does.
-            if ((int)(CenterBorder.Width * Util.dpiXRatio) <= 0 || (int)(CenterBorder.Height * Util.dpiYRatio) <= 0)
+            int captureWidth = (int)(CenterBorder.Width * Util.dpiXRatio);
+            int captureHeight = (int)(CenterBorder.Height * Util.dpiYRatio);
+            if (captureWidth <= 0 || captureHeight <= 0)
             {
                 this.DialogResult = false;
                 return;
             }
-            Bitmap bmp = new Bitmap((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio));
+            Bitmap bmp = new Bitmap(captureWidth, captureHeight);
             System.Drawing.Graphics memoryGraphics = System.Drawing.Graphics.FromImage(bmp);
             // The window sits at 0,0 and LeftBorder and TopBorder fill the space left of and above
             // the selection, so their sizes give the selection's top-left corner on screen.
             memoryGraphics.CopyFromScreen(new System.Drawing.Point((int)(LeftBorder.Width * Util.dpiXRatio), (int)(TopBorder.Height * Util.dpiYRatio)), new System.Drawing.Point(0, 0),
-                new System.Drawing.Size((int)(CenterBorder.Width * Util.dpiXRatio), (int)(CenterBorder.Height * Util.dpiYRatio)));
+                new System.Drawing.Size(captureWidth, captureHeight));
             memoryGraphics.Dispose();
             this._CaptureScreenImagePath = FindAvailableFilePath(TargetFolder);
             bmp.Save(_CaptureScreenImagePath, System.Drawing.Imaging.ImageFormat.Png);
